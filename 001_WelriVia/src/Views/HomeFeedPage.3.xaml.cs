@@ -1,0 +1,26 @@
+using WelriVia.CustomViews;
+using WelriVia.LanguageResources;
+using WelriVia.Models;
+using WelriVia.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace WelriVia.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class HomeFeedPage : ContentPage
+    {
+        private HomeFeedViewModel viewModel;
+        private ObservationFeedItemModel feed;
+        public HomeFeedPage(HomeFeedViewModel passedObs, ObservationFeedItemModel itemModel)
+        {
+            viewModel = passedObs;
+            feed = itemModel;
+
+            InitializeComponent();
+            // Item buttons reach their commands through the page's BindingContext, so this view
+            // model must expose every command the template names.
+            this.BindingContext = viewModel;
+        }
+    }
+}
