@@ -1,7 +1,6 @@
 using WelriVia.Helpers;
 using WelriVia.Interfaces;
 using WelriVia.LanguageResources;
-using WelriVia.Sqlite;
 using WelriVia.Services;
 using Newtonsoft.Json;
 using Plugin.Media;

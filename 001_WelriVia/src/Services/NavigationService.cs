@@ -44,7 +44,7 @@ namespace WelriVia.Services
         /// <param name="title">Title.</param>
         /// <param name="cancel">Cancel.</param>
         /// <param name="options">Options.</param>
-        public async Task<string> DisplayActionSheet(string title, string cancel, string[] options)
+        public async Task<string> DisplayActionSheet(string title, string cancel, params string[] options)
         {
             // Passing null for the destruction button means the sheet shows only the cancel entry
             // and the given options.

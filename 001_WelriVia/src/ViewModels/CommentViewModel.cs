@@ -7,7 +7,6 @@ using WelriVia.Interfaces;
 using WelriVia.LanguageResources;
 using WelriVia.Models;
 using WelriVia.Services;
-using WelriVia.Utilities;
 using WelriVia.Views;
 using Plugin.Media;
 using Plugin.Media.Abstractions;

@@ -13,7 +13,6 @@ using WelriVia.Models;
 using WelriVia.Services;
 using WelriVia.Views;
 using Newtonsoft.Json;
-using Xamarin.CommunityToolkit.Helpers;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Color = Xamarin.Forms.Color;
@@ -720,7 +719,9 @@ namespace WelriVia.ViewModels
                             {
                                 // The action sheet is tinted black while it is open. White is
                                 // restored on cancel and in DisplayImagesAndOverflow.
+#if __IOS__
                                 UIKit.UIBarButtonItem.Appearance.TintColor = UIKit.UIColor.Black;
+#endif
                             }
 
                             string action = await navigationService.DisplayActionSheet(AppResources.AddPhotoVideo,
@@ -731,7 +732,9 @@ namespace WelriVia.ViewModels
                             {
                                 if (Device.RuntimePlatform == "iOS")
                                 {
+#if __IOS__
                                     UIKit.UIBarButtonItem.Appearance.TintColor = UIKit.UIColor.White;
+#endif
                                 }
                                 return;
                             }
@@ -887,7 +890,7 @@ namespace WelriVia.ViewModels
                         DoingWorkVid = false;
                         return "File error";
                     }
-                    else if (compressedVideo == "Compress error")
+                    else if (compressedVideo == "Compress failed")
                     {
                         navigationService.DisplayAlert(AppResources.CompressionErrorTitle,
                             AppResources.CompressionErrorMessage, AppResources.OK);
@@ -1129,7 +1132,7 @@ namespace WelriVia.ViewModels
                             {
                                 bool foundItem = false;
 
-                                // arg is a flat index into the combined list saved above. This
+                                // arg is a flat index into the viewer's combined list. This
                                 // loop claims it only when it is below imageSources.Count.
                                 for (int i = 0; i < imageSources.Count; i++)
                                 {
@@ -1149,11 +1152,10 @@ namespace WelriVia.ViewModels
                                 {
                                     for (int i = 0; i < videoSources.Count; i++)
                                     {
-                                        // Index mapping assumes the viewer lists images, then
-                                        // videos, then audio. With 2 images, 1 video and 2 audio
-                                        // clips, arg 3 reaches this loop as audio index 0 (3 - 2 -
-                                        // 1).
-                                        if (i + imageSources.Count == arg)
+                                        // Index mapping follows the viewer's order: images, then
+                                        // audio, then videos. With 2 images, 2 audio clips and 1
+                                        // video, arg 4 is video index 0 (4 - 2 - 2).
+                                        if (i + imageSources.Count + audioSources.Count == arg)
                                         {
                                             // videoThumbSources is removed at the same index,
                                             // because the code reads and removes both lists in
@@ -1169,7 +1171,7 @@ namespace WelriVia.ViewModels
                                     {
                                         for (int i = 0; i < audioSources.Count; i++)
                                         {
-                                            if (i + imageSources.Count + videoSources.Count == arg)
+                                            if (i + imageSources.Count == arg)
                                             {
                                                 audioSources.RemoveAt(i);
                                                 foundItem = true;
@@ -1366,7 +1368,9 @@ namespace WelriVia.ViewModels
 
             if (Device.RuntimePlatform == "iOS")
             {
+#if __IOS__
                 UIKit.UIBarButtonItem.Appearance.TintColor = UIKit.UIColor.White;
+#endif
             }
         }
 

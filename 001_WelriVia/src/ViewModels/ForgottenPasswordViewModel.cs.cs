@@ -7,8 +7,6 @@ using WelriVia.Views;
 
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using Xamarin.CommunityToolkit.Animations;
-using Xamarin.CommunityToolkit.Extensions;
 
 namespace WelriVia.ViewModels
 {

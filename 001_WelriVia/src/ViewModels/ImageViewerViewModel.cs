@@ -1,4 +1,3 @@
-using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
 using System.Collections.Generic;
 using System.ComponentModel;

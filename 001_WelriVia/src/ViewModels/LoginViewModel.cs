@@ -204,6 +204,8 @@ namespace WelriVia.ViewModels
                     await database.GetConfigKeys(branch.BranchKey);
                 }
 
+                await NotificationService.Instance.SubscribeForNotification();
+
                 // The busy state is cleared before the modal opens, so the indicator is not left
                 // showing behind the PIN page.
                 LoggingIn = false;

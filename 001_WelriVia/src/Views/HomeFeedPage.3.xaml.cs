@@ -7,12 +7,11 @@ using Xamarin.Forms.Xaml;
 
 namespace WelriVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomeFeedPage : ContentPage
     {
         private HomeFeedViewModel viewModel;
-        private ObservationFeedItemModel feed;
-        public HomeFeedPage(HomeFeedViewModel passedObs, ObservationFeedItemModel itemModel)
+        private DisplayObservation feed;
+        public HomeFeedPage(HomeFeedViewModel passedObs, DisplayObservation itemModel)
         {
             viewModel = passedObs;
             feed = itemModel;

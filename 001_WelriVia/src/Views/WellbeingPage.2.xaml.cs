@@ -2,7 +2,6 @@ using WelriVia.CustomViews;
 using WelriVia.LanguageResources;
 using WelriVia.Views.ViewModels;
 using System;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

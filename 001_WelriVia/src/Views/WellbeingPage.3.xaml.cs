@@ -1,15 +1,21 @@
 using WelriVia.LanguageResources;
+using WelriVia.Views.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace WelriVia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WellbeingPage : ContentPage
     {
         public WellbeingPage()
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(ToiletingList, new DataTemplate(new WellbeingEntryTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(SleepingList, new DataTemplate(LoadDataTemplate));
+            BindableLayout.SetItemTemplate(BottleFeedsList, CreateWellbeingItemTemplate());
+            BindableLayout.SetItemTemplate(AccidentsList, new DataTemplate(() => LoadDataTemplate(null, this)));
+            BindableLayout.SetItemTemplate(MedicationsList, new DataTemplate(new ao().LoadDataTemplate));
+            BindingContext = new WellbeingViewModel();
         }
 
         private DataTemplate CreateWellbeingItemTemplate()

@@ -21,7 +21,7 @@ namespace WelriVia.Web
     public class WebClient
     {
         HttpClient client;
-        readonly Uri url = new Uri("https://api.school-portal.example");
+        readonly Uri url = new Uri(Environment.GetEnvironmentVariable("WELRIVIA_PORTAL_URL") ?? "https://api.school-portal.example");
 
         /// <summary>
         /// Webclient constructor. Sets the maximum response buffer size.
