@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using System.IO;
 using System.IO.Compression;
 
+[assembly: Xamarin.Forms.Dependency(typeof(WelriVia.Droid.MediaMetadata.CompressVideo))]
 namespace WelriVia.Droid.MediaMetadata
 {
     /// <summary>

@@ -7,6 +7,9 @@ using Android.Content;
 using Android.Content.Res;
 using WelriVia.Interfaces;
 using Xamarin.Forms;
+
+[assembly: Dependency(typeof(WelriVia.Droid.MediaMetadata.Thumbnails))]
+[assembly: Dependency(typeof(WelriVia.Droid.MediaMetadata.SaveMedia))]
 namespace WelriVia.Droid.MediaMetadata
 {
     /// <summary>
