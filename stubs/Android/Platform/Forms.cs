@@ -25,6 +25,8 @@ namespace Xamarin.Forms
             if (Looper.MyLooper() == null && Looper.MainLooper == null)
                 Looper.Prepare();
 
+            // An app's own files folder always exists on a device; .NET gives its path only then.
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
             Device.Info = new Platform.Android.AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
