@@ -76,6 +76,7 @@ namespace Xamarin.Forms.Platform.Android
             var page = _application.MainPage;
             if (page == null)
                 return;
+            _application.NavigationProxy.Inner = new ModalNavigation();
             AttachTree(_application);
             UpdateScreen();
         }
