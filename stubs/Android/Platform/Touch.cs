@@ -184,11 +184,19 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 if (element.Parent is Layout layout && element is View child)
                 {
-                    var over = layout.Children.OfType<Button>().FirstOrDefault(b => b.IsVisible && string.IsNullOrEmpty(b.Text)
-                        && Grid.GetRow(b) == Grid.GetRow(child) && Grid.GetColumn(b) <= Grid.GetColumn(child));
+                    var over = layout.Children.OfType<Button>().LastOrDefault(b => b.IsVisible && !b.InputTransparent && string.IsNullOrEmpty(b.Text)
+                        && Grid.GetRow(b) == Grid.GetRow(child) && Grid.GetColumn(b) <= Grid.GetColumn(child)
+                        && Grid.GetColumn(child) < Grid.GetColumn(b) + Grid.GetColumnSpan(b));
                     if (over != null)
                     {
                         ((IButtonController)over).SendClicked();
+                        return;
+                    }
+                    // A row's check box is ticked through its label.
+                    var box = layout.Children.OfType<CheckBox>().FirstOrDefault(c => c.IsVisible);
+                    if (box != null)
+                    {
+                        box.IsChecked = !box.IsChecked;
                         return;
                     }
                 }
