@@ -122,6 +122,8 @@ namespace WelriVia.ViewModels
                     // unsubscribes them again, and they are registered before navigation so counts
                     // change while the comment page is open.
                     DisplayObservation myObs = DisplayObservations.Where(id => id.ObsID == x).FirstOrDefault();
+                    // Drops the handlers registered for a card opened earlier (see the setter).
+                    NumberOfComments = myObs.NumberOfComments;
                     // Make changes to Comment number on screen when it is updated in database
                     MessagingCenter.Subscribe<CommentViewModel, int>(this, "InsertComment",
                     (sender, arg) =>
