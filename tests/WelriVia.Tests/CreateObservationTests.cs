@@ -146,9 +146,14 @@ namespace WelriVia.Tests
                     }
                     Assert.DoesNotContain("POST /convertaudio -> 200", portal.Output);
 
+                    // A pull made while the feed still syncs starts nothing, so the parent pulls again.
                     phone.Tap("Portfolio");
-                    Touch.PullToRefresh();
-                    phone.Until(() => phone.Texts().Contains("Baking at home"), "the new observation in the feed");
+                    for (var pulls = 0; pulls < 3 && !phone.Texts().Contains("Baking at home"); pulls++)
+                    {
+                        Touch.PullToRefresh();
+                        phone.Until(() => !phone.Texts().Contains("Loading... Please wait"), "the feed");
+                    }
+                    Assert.Contains("Baking at home", phone.Texts());
                 });
         }
 
