@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using WelriVia.Models;
 using WelriVia.Views;
 using Xunit;
@@ -31,6 +32,9 @@ namespace WelriVia.Tests
                     phone.Tap("Login");
                     phone.PageOf<PinPage>();
                     Assert.Equal("Jane", App.ObservationDatabase.GetFirstTableItem<UserShortDetails>().UserFirstName);
+                    // The password for signing in again is not kept in the database.
+                    var database = File.ReadAllBytes(Path.Combine(phone.Home, "Documents", "TormeRixDevDataTest3.db3"));
+                    Assert.DoesNotContain("Welcome123", Encoding.UTF8.GetString(database));
 
                     phone.Launch();
                     phone.PageOf<PinPage>();

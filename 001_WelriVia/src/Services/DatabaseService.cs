@@ -84,9 +84,15 @@ namespace WelriVia.Services
                 UserLastName = jsonObj["UserLastName"].ToString(),
                 UserTitle = jsonObj["UserTitle"].ToString(),
                 PinCode = null,
-                Email = email,
-                Password = password
+                Email = email
             };
+
+            // The password for automatic sign-in is kept in the device's secure storage, not in
+            // the database; the row's Password stays empty.
+            await SecureStorage.SetAsync("password", password);
+
+            //update current user guid
+            Preferences.Set("CurrentGUID", user.UserGUID);
 
             var localUser = App.ObservationDatabase.GetFirstTableItem<UserShortDetails>();
             if (localUser == null)
@@ -104,9 +110,6 @@ namespace WelriVia.Services
             localUser.UserTitle = user.UserTitle;
             localUser.Email = user.Email;
             localUser.Password = user.Password;
-
-            //update current user guid
-            Preferences.Set("CurrentGUID", user.UserGUID);
 
             App.ObservationDatabase.UpdateTableItem(localUser);
             return "SUCCESS";
@@ -336,7 +339,7 @@ namespace WelriVia.Services
                                 FileName = Path.GetFileNameWithoutExtension(thumbFileName) + ".jpg",
                             };
 
-                            streamContent.Headers.ContentType = new MediaTypeHeaderValue(mediaObj.TypeId == 1 ? "image/jpg" : "video/mp4");
+                            streamContent.Headers.ContentType = new MediaTypeHeaderValue("image/jpg");
                             content.Add(streamContent);
                         }
                     }

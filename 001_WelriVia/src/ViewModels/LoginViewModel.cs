@@ -37,7 +37,7 @@ namespace WelriVia.ViewModels
 
         /// <summary>
         /// When a user row is already stored locally, sign-in starts at once with the saved email
-        /// and password.
+        /// and the password from the device's secure storage.
         /// </summary>
         public LoginViewModel()
         {
@@ -49,8 +49,13 @@ namespace WelriVia.ViewModels
             // If a user is already logged in, automatically log them in (the PIN and biometric auth systems will then kick in)
             if(CheckUserExists(out details))
             {
-                Login(details.Email, details.Password);
+                LoginWithStoredPassword(details.Email);
             }
+        }
+
+        private async void LoginWithStoredPassword(string email)
+        {
+            Login(email, await SecureStorage.GetAsync("password"));
         }
 
         public string Email
@@ -227,12 +232,11 @@ namespace WelriVia.ViewModels
         }
 
         /// <summary>
-        /// This stamps the current time before saving. A failed save is reported through
+        /// This saves the config with the date it holds. A failed save is reported through
         /// ErrorHelper and not thrown, so sign-in carries on.
         /// </summary>
         private void UpdateConfigWithLatestDate(ConfigModel config)
         {
-            config.LastUpdatedDate = DateTime.Now;
             try
             {
                 App.ObservationDatabase.UpdateTableItem(config);

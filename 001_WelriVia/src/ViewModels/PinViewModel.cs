@@ -174,6 +174,7 @@ namespace WelriVia.ViewModels
             App.ObservationDatabase.CreateTable<ObservationAssessment>();
             App.ObservationDatabase.CreateTable<ObservationLike>();
             App.ObservationDatabase.CreateTable<ObservationPupil>();
+            Xamarin.Essentials.SecureStorage.Remove("password");
         }
         public string Pin { get => pin; set => pin = value; }
         public string NewPin { get => newPin; set => newPin = value; }
