@@ -53,6 +53,16 @@ namespace WelriVia.Tests
                     Touch.Choose("Oak Tree Nursery");
                     Loaded(phone, "Planting sunflower seeds");
                     Assert.DoesNotContain("Ben Parker", phone.Texts());
+
+                    // A setting chosen while a pull still loads starts no second refresh beside it.
+                    int Syncs() { lock (portal.Output) return portal.Output.Count(l => l == "GET /getallobservationidsforuser -> 200"); }
+                    var syncs = Syncs();
+                    Touch.PullToRefresh();
+                    Touch.Choose("Willow Lane Pre-School");
+                    Loaded(phone, "Painting a rainbow");
+                    phone.Pump();
+                    phone.Until(() => Syncs() > syncs, "the sync");
+                    Assert.Equal(syncs + 1, Syncs());
                 });
         }
 

@@ -217,7 +217,7 @@ namespace WelriVia.Helpers
                                 ImageHeight = medias.Count == 0 ? 0 : h,
                                 Comments = comments,
                                 NumberOfComments = LanguageResources.AppResources.Comments + " (" + comments.Count.ToString() + ")",
-                                HasComments = oc.Count > 1,
+                                HasComments = oc.Count > 0,
                                 CommentButtonText = LanguageResources.AppResources.LoadComments,
                                 LikesString = likesText,
                                 DisplayOverflow = medias.Count > 3,

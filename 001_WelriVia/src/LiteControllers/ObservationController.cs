@@ -83,10 +83,10 @@ namespace WelriVia.LiteControllers
                 {
                     return new List<ObservationID>();
                 }
-                // The count here covers every branch, not only branchKey. When it is no more than
-                // n * setNumber, the result is a single placeholder whose BranchKey is "None",
-                // never an empty list, so callers can tell that no further pages exist.
-                if (database.Table<ObservationID>().Count() <= n * setNumber)
+                // When branchKey has no more than n * setNumber rows, the result is a single
+                // placeholder whose BranchKey is "None", never an empty list, so callers can tell
+                // that no further pages exist.
+                if (database.Table<ObservationID>().Where(o => o.BranchKey == branchKey).Count() <= n * setNumber)
                 {
                     ObservationID obs = new ObservationID() { BranchKey = "None" };
                     var obList = new List<ObservationID>()

@@ -56,7 +56,7 @@ namespace WelriVia.Models
             set
             {
                 commentsToDisplay = value;
-                OnPropertyChanged("Comments");
+                OnPropertyChanged("CommentsToDisplay");
             }
         }
 

@@ -198,7 +198,7 @@ namespace WelriVia.ViewModels
                                     CommDate = DateTime.Now,
                                     Comment = CommentToAdd,
                                     CommObID = currObservation.ObID,
-                                    CommPupilID = currObservation.PupilId,
+                                    CommPupilID = op.PupilID,
                                     CommUserName = userDetails.UserFirstName + " " + userDetails.UserLastName,
                                     CommPupilName = opChild.PupilFirstName + " " + opChild.PupilLastName,
                                     CommUserGuid = userDetails.UserGUID,
@@ -294,7 +294,8 @@ namespace WelriVia.ViewModels
                                     CommUserGuid = oc.CommUserGuid,
                                     ShowRemoveIcon = (userDetails.UserGUID.ToLower() == oc.CommUserGuid.ToLower()),
                                     sqliteID = oc.LocalID,
-                                    CommObID = x.CommObID
+                                    CommObID = x.CommObID,
+                                    CommMaxWidth = CommentScreenWidth
                                 };
                                 CommentsToDisplay.Add(comment);
                             }

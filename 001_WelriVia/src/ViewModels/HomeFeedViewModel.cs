@@ -46,15 +46,15 @@ namespace WelriVia.ViewModels
         {
             get
             {
-                return new Command(() =>
+                return new Command(async () =>
                 {
                     // SwipeDownRefresh sets StopRefreshHomeView for the whole of its run, so a
                     // pull made during a running refresh starts nothing new.
                     if (StopRefreshHomeView == false)
                     {
-                        SwipeDownRefresh();
+                        await SwipeDownRefresh();
+                        StopRefreshHomeView = false;
                     }
-                    StopRefreshHomeView = false;
                 });
             }
         }
@@ -392,7 +392,7 @@ namespace WelriVia.ViewModels
         {
             get
             {
-                return itemThreshold = 1;
+                return itemThreshold;
             }
             set
             {
@@ -689,6 +689,7 @@ namespace WelriVia.ViewModels
                                 if (DisplayObservations.Where(di => di.ObsID == observation.ObsID).Count() <= 0)
                                 {
                                     DisplayObservations.Add(observation);
+                                    allObservations.Add(observation);
                                 }
                             }
                         }
@@ -736,6 +737,7 @@ namespace WelriVia.ViewModels
             setNumber = 0;
             allObservations.Clear();
             DisplayObservations.Clear();
+            NoObservations = false;
             ConfigModel lastTime = App.ObservationDatabase.GetFirstTableItem<ConfigModel>();
             DateTime lastConfigUpdate = new DateTime(1900, 1, 1);
             // A first run stores row 1 with 1900-01-01. The activity check then takes every change
@@ -792,9 +794,8 @@ namespace WelriVia.ViewModels
             Task allTasks = Task.WhenAll(tasks);
             try
             {
-                // This blocks the calling thread until both tasks end. The first page is built
-                // only after the ID and activity updates have finished.
-                allTasks.Wait();
+                // The first page is built only after the ID and activity updates have finished.
+                await allTasks;
             }
             catch (System.Exception ex)
             {

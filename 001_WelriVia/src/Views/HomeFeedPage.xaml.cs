@@ -45,9 +45,9 @@ namespace WelriVia.Views
             {
                 Preferences.Set("ShowingComments", false);
             }
-            else
+            else if (viewModel == null)
             {
-                // A new view model reloads the feed.
+                // A new view model reloads the feed; one passed to the page is kept.
                 vm = new HomeFeedViewModel();
                 BindingContext = vm;
             }
