@@ -1,6 +1,7 @@
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -154,6 +155,31 @@ namespace WelriVia.Tests
                         phone.Until(() => !phone.Texts().Contains("Loading... Please wait"), "the feed");
                     }
                     Assert.Contains("Baking at home", phone.Texts());
+                });
+        }
+
+        [Fact]
+        public void AnUnreadableVideoIsSkippedAnUpperCaseOneIsAVideoAndTheFormHoldsFiveItems()
+        {
+            using (var portal = new Portal())
+                Phone.Run(portal, phone =>
+                {
+                    phone.SignIn();
+                    OpenCreate(phone);
+                    // The form's bound values are set on the main thread, as a device requires.
+                    var threads = new HashSet<int>();
+                    ((INotifyPropertyChanged)phone.Page.BindingContext).PropertyChanged += (s, e) => { lock (threads) threads.Add(Environment.CurrentManagedThreadId); };
+
+                    Add(phone, "Add Photo / Video", 2, Write(phone, "broken.mp4", new byte[0]), Write(phone, "CLIP.MP4", Mp4(5)), Write(phone, "a.png", Png));
+                    phone.Saw("ALERT File Error");
+                    Assert.DoesNotContain(phone.Lines, l => l.StartsWith("ALERT Media Error"));
+                    Assert.Single(SavedMedia(phone), name => name.EndsWith(".jpg"));
+
+                    Add(phone, "Add Photo / Video", 3, Write(phone, "b.png", Png), Write(phone, "c.png", Png), Write(phone, "d.png", Png), Write(phone, "late.mp4", Mp4(5)));
+                    Assert.Contains("+2", phone.Texts());
+                    phone.Tap("Add Media");
+                    phone.Saw("ALERT Media Limit");
+                    Assert.Equal(new[] { Environment.CurrentManagedThreadId }, threads);
                 });
         }
 

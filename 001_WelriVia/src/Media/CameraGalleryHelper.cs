@@ -158,9 +158,9 @@ namespace WelriVia.Media
                     try
                     {
                         var stream = await file.OpenReadAsync();
-                        // Despite its name this holds the extension; the match is case-sensitive,
-                        // so ".MOV" goes down the photo branch.
-                        var isVideo = System.IO.Path.GetExtension(file.FileName);
+                        // Despite its name this holds the extension, in lower case, so ".MOV" is a
+                        // video too.
+                        var isVideo = System.IO.Path.GetExtension(file.FileName).ToLowerInvariant();
                         string path = "";
                         if (isVideo == ".mp4" || isVideo == ".mov" || isVideo == ".m4v")
                         {

@@ -662,11 +662,12 @@ namespace WelriVia.ViewModels
 
         List<string> branchKeys = new List<string>();
         /// <summary>
-        /// Collects the distinct branch keys of the tagged children. Only keys not already in
-        /// branchKeys are added.
+        /// Collects the distinct branch keys of the tagged children, afresh for each save. Only
+        /// keys not already in branchKeys are added.
         /// </summary>
         private void FillListOfBranchKeys()
         {
+            branchKeys.Clear();
             foreach (var item in observationChildren)
             {
                 Branch branch = App.ObservationDatabase.GetBranchByBranchId(item.BranchID);
@@ -753,7 +754,7 @@ namespace WelriVia.ViewModels
                                     }
                                     else
                                     {
-                                        PickVideo();
+                                        await PickVideo();
                                     }
                                 }
                                 catch (Exception e)
@@ -788,17 +789,30 @@ namespace WelriVia.ViewModels
                     return;
                 }
 
-                // Video compression runs off the UI thread. Busy flags are cleared when the loop
-                // ends.
-                await Task.Run(async () =>
+                // The lists, bound properties and alerts are touched on the main thread; the
+                // compression itself is awaited. Busy flags are cleared when the loop ends.
+                await Device.InvokeOnMainThreadAsync(async () =>
                 {
                     foreach (var item in mediaResult)
                     {
+                        // Media stop being added once five items are held in total.
+                        if (imageSources.Count + videoSources.Count + audioSources.Count >= 5)
+                        {
+                            DoingWork = false;
+                            DoingWorkVid = false;
+                            break;
+                        }
+
                         // .mp4, .mov and .m4v are treated as video. Everything else is treated as
                         // an image.
                         if (Path.GetExtension(item) == ".mp4" || Path.GetExtension(item) == ".mov" || Path.GetExtension(item) == ".m4v")
                         {
                             var compressedVideo = await CompressVideo(item);
+                            // CompressVideo has shown the alert for a video it could not prepare.
+                            if (!File.Exists(compressedVideo))
+                            {
+                                continue;
+                            }
                             var videoThumb = DependencyService.Get<IMediaMetadata>().GenerateThumbImageFromVideo(compressedVideo, 0L);
 
                             videoThumbSources.Add(ImageSource.FromStream(() =>
@@ -810,14 +824,6 @@ namespace WelriVia.ViewModels
                         }
                         else
                         {
-                            // Images stop being added once five items are held in total.
-                            if (imageSources.Count + videoSources.Count + audioSources.Count >= 5)
-                            {
-                                DoingWork = false;
-                                DoingWorkVid = false;
-                                break;
-                            }
-
                             imageSources.Add(item);
                         }
                     }
@@ -852,9 +858,11 @@ namespace WelriVia.ViewModels
 
                 if (Path.GetExtension(path) == ".mov" || Path.GetExtension(path) == ".m4v")
                 {
-                    // .mov and .m4v paths are renamed to .mp4 before being passed to the
+                    // .mov and .m4v files are renamed to .mp4 before being passed to the
                     // compressor.
-                    path = Path.ChangeExtension(path, ".mp4");
+                    string mp4Path = Path.ChangeExtension(path, ".mp4");
+                    File.Move(path, mp4Path);
+                    path = mp4Path;
                 }
 
                 Compressmessage = "Processing video - Please wait";
@@ -987,7 +995,7 @@ namespace WelriVia.ViewModels
             }
         }
 
-        private async void PickVideo()
+        private async Task PickVideo()
         {
             DoingWork = true;
 
@@ -999,13 +1007,15 @@ namespace WelriVia.ViewModels
                 return;
             }
 
-            // The extension is renamed to .mp4 before compression, as in CompressVideo.
+            // The file is renamed to .mp4 before compression, as in CompressVideo.
             if (Path.GetExtension(videoPath) == ".mov" || Path.GetExtension(videoPath) == ".m4v")
             {
-                videoPath = Path.ChangeExtension(videoPath, ".mp4");
+                string mp4Path = Path.ChangeExtension(videoPath, ".mp4");
+                File.Move(videoPath, mp4Path);
+                videoPath = mp4Path;
             }
 
-            if (imageSources.Count + videoSources.Count + audioSources.Count <= 5)
+            if (imageSources.Count + videoSources.Count + audioSources.Count < 5)
             {
                 DoingWorkVid = true;
                 Compressmessage = AppResources.VideoProcessing;
@@ -1216,6 +1226,7 @@ namespace WelriVia.ViewModels
 
                             // The tag page sends back the whole selection list, which replaces
                             // childrenSelect. The tagged children are then recomputed.
+                            MessagingCenter.Unsubscribe<TagChildViewModel, List<DisplayChildSelect>>(this, "UpdateChildren");
                             MessagingCenter.Subscribe<TagChildViewModel, List<DisplayChildSelect>>(this, "UpdateChildren",
                                 (sender, arg) =>
                                 {
@@ -1256,7 +1267,7 @@ namespace WelriVia.ViewModels
         /// </summary>
         private bool IsSpaceForMedia()
         {
-            bool hasSpace = imageSources.Count + videoSources.Count + audioSources.Count <= 5;
+            bool hasSpace = imageSources.Count + videoSources.Count + audioSources.Count < 5;
 
             if (!hasSpace)
             {
