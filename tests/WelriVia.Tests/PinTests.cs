@@ -104,6 +104,10 @@ namespace WelriVia.Tests
             using (var portal = new Portal())
                 Phone.Run(portal, phone =>
                 {
+                    // Nobody is signed in yet, so there is nothing to lock.
+                    SleepAndResume(phone, TimeSpan.FromMinutes(6));
+                    Assert.IsType<LoginPage>(phone.Page);
+
                     phone.SignIn();
                     phone.Answer("Yes");
                     phone.Tap("Lock");
