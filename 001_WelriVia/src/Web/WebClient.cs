@@ -108,8 +108,8 @@ namespace WelriVia.Web
             try
             {
                 // Only the headers are awaited here. The body is read below, only for a 200
-                // response.
-                HttpResponseMessage response = await client.GetAsync(getUri, HttpCompletionOption.ResponseHeadersRead);
+                // response; the response is disposed on every return, which frees its connection.
+                using HttpResponseMessage response = await client.GetAsync(getUri, HttpCompletionOption.ResponseHeadersRead);
 
                 // Only 200 counts as success, so other 2xx codes such as 204 return an error
                 // string.
@@ -256,13 +256,13 @@ namespace WelriVia.Web
             var jsonContent = new StringContent(JsonConvert.SerializeObject(parameters, Formatting.Indented), Encoding.UTF8, "application/json");
 
             // The request is built explicitly so it can be sent with ResponseHeadersRead; the body
-            // is read only on success.
+            // is read only on success, and the response is disposed on every return.
             var request1 = new HttpRequestMessage(HttpMethod.Post, getUri);
             request1.Content = jsonContent;
 
             try
             {
-                HttpResponseMessage response = await client.SendAsync(request1, HttpCompletionOption.ResponseHeadersRead);
+                using HttpResponseMessage response = await client.SendAsync(request1, HttpCompletionOption.ResponseHeadersRead);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -411,6 +411,8 @@ namespace WelriVia.Web
                 HttpResponseMessage response = await
                     client.PostAsync(uri, new StringContent(oJsonObject, Encoding.UTF8, mediaType));
 
+                // An error status fails the call instead of returning its body as the audio.
+                response.EnsureSuccessStatusCode();
                 result = response.Content.ReadAsStringAsync().Result;
             }
             catch (Exception)
