@@ -15,7 +15,7 @@ namespace WelriVia.Droid.Listeners
         public bool OnTouch(Android.Views.View v, MotionEvent e)
         {
             v.Parent?.RequestDisallowInterceptTouchEvent(true);
-            if ((e.Action & MotionEventActions.Up) != 0 && (e.ActionMasked & MotionEventActions.Up) != 0)
+            if (e.ActionMasked == MotionEventActions.Up)
             {
                 v.Parent?.RequestDisallowInterceptTouchEvent(false);
             }

@@ -94,8 +94,7 @@ namespace WelriVia.Droid.MediaMetadata
 
         /// <summary>
         /// Copies audio and video samples from startMs to endMs into a new MP4 without re-encoding.
-        /// If endMs is zero or less, there is no end limit. The output path is returned even when
-        /// muxing failed.
+        /// If endMs is zero or less, there is no end limit. A failed mux throws.
         /// </summary>
         public async Task<string> Trim(int startMs, int endMs, string inputPath)
         {
@@ -142,11 +141,11 @@ namespace WelriVia.Droid.MediaMetadata
                     }
                 }
             }
-            // ugly hack!
             if (maxBufferSize < 0)
             {
-                // This fallback is used only when no selected track reports KeyMaxInputSize.
-                maxBufferSize = 1337;
+                // This fallback is used only when no selected track reports KeyMaxInputSize; it
+                // holds a whole video sample.
+                maxBufferSize = 1024 * 1024;
             }
 
             MediaMetadataRetriever meta = new MediaMetadataRetriever();
@@ -154,6 +153,7 @@ namespace WelriVia.Droid.MediaMetadata
             // The muxer copies samples as they are, so the source rotation must be passed as a
             // hint before muxer.Start() or it is lost.
             string degrees = meta.ExtractMetadata(MetadataKey.VideoRotation);
+            meta.Release();
             if (degrees != null)
             {
                 int rotation = int.Parse(degrees);
@@ -223,10 +223,12 @@ namespace WelriVia.Droid.MediaMetadata
             {
                 // The source video file is malformed
                 System.Console.WriteLine("The source video file is malformed");
+                throw;
             }
             finally
             {
                 muxer.Release();
+                extractor.Release();
             }
             return path;
         }
@@ -236,7 +238,7 @@ namespace WelriVia.Droid.MediaMetadata
         string GetOutputPath(string inputPath)
         {
             string fileName = Path.GetFileName(inputPath);
-            return inputPath.Replace(fileName, "trimmed_" + fileName);
+            return Path.Combine(Path.GetDirectoryName(inputPath), "trimmed_" + fileName);
         }
 
         /// <summary>
@@ -249,8 +251,8 @@ namespace WelriVia.Droid.MediaMetadata
             Java.IO.File file = new Java.IO.File(url);
             if (!file.Exists())
             {
-                // A missing path is created as an empty file before it is read.
-                file.CreateNewFile();
+                // A missing path can't be read.
+                throw new Exception("Cant read file");
             }
 
             try
@@ -271,6 +273,10 @@ namespace WelriVia.Droid.MediaMetadata
             catch (Exception e)
             {
                 throw new Exception("Cant read file");
+            }
+            finally
+            {
+                retriever.Release();
             }
         }
 
@@ -300,8 +306,8 @@ namespace WelriVia.Droid.MediaMetadata
         }
 
         /// <summary>
-        /// Writes a Deflate-compressed copy next to the input as path + ".cmp". Copy errors are
-        /// swallowed, so "Success" is returned whenever both files open.
+        /// Writes a Deflate-compressed copy next to the input as path + ".cmp". A failed copy
+        /// returns "Compress failed".
         /// </summary>
         public async Task<string> CompressVideoDeflate(string path)
         {
@@ -330,7 +336,7 @@ namespace WelriVia.Droid.MediaMetadata
                 }
                 catch (Exception e)
                 {
-                    // Handle exception if copy fails.
+                    return "Compress failed";
                 }
             }
 

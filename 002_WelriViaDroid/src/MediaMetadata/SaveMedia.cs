@@ -23,9 +23,17 @@ namespace WelriVia.Droid.MediaMetadata
         public byte[] GenerateThumbImageFromVideo(string url, long usecond)
         {
             Android.Media.MediaMetadataRetriever retriever = new Android.Media.MediaMetadataRetriever();
+            Android.Graphics.Bitmap bitmap;
 
-            retriever.SetDataSource(url);
-            var bitmap = retriever.GetFrameAtTime(usecond);
+            try
+            {
+                retriever.SetDataSource(url);
+                bitmap = retriever.GetFrameAtTime(usecond);
+            }
+            finally
+            {
+                retriever.Release();
+            }
 
 
             if (bitmap != null)
@@ -68,7 +76,7 @@ namespace WelriVia.Droid.MediaMetadata
         /// </summary>
         public Stream GetFileStream(string path)
         {
-            FileStream ff = new FileStream(path, FileMode.Open);
+            FileStream ff = new FileStream(path, FileMode.Open, FileAccess.Read);
             return ff;
         }
 
@@ -92,8 +100,10 @@ namespace WelriVia.Droid.MediaMetadata
                     Android.Graphics.Matrix matrix = new Android.Graphics.Matrix();
                     matrix.PostRotate(90);
 
-                    bitmap = Android.Graphics.Bitmap.CreateBitmap(bitmap, 0, 0,
+                    var rotated = Android.Graphics.Bitmap.CreateBitmap(bitmap, 0, 0,
                         bitmap.Width, bitmap.Height, matrix, true);
+                    bitmap.Recycle();
+                    bitmap = rotated;
                 }
 
 
@@ -102,7 +112,9 @@ namespace WelriVia.Droid.MediaMetadata
 
                 // Rotation happens first, so the swapped sides are the ones scaled. For example,
                 // 3000x4000 becomes 2000x2666.
-                bitmap = Android.Graphics.Bitmap.CreateScaledBitmap(bitmap, (int)(bitmap.Width / 1.5), (int)(bitmap.Height / 1.50), true);
+                var scaled = Android.Graphics.Bitmap.CreateScaledBitmap(bitmap, (int)(bitmap.Width / 1.5), (int)(bitmap.Height / 1.50), true);
+                bitmap.Recycle();
+                bitmap = scaled;
 
                 bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 80, stream);
 
@@ -118,7 +130,7 @@ namespace WelriVia.Droid.MediaMetadata
 
     /// <summary>
     /// Writes picked media into DALVIRIAMedia under names built from the tick count. Errors are
-    /// caught, and the path is returned even when the write failed.
+    /// caught and reported, and the path is returned even when the write failed.
     /// </summary>
     public class SaveMedia : ISaveMedia
     {
@@ -178,6 +190,7 @@ namespace WelriVia.Droid.MediaMetadata
                 }
                 catch (System.Exception e)
                 {
+                    WelriVia.Helpers.ErrorHelper.PostError(e.ToString());
                 }
             }
 
@@ -189,6 +202,7 @@ namespace WelriVia.Droid.MediaMetadata
             }
             catch (System.Exception e)
             {
+                WelriVia.Helpers.ErrorHelper.PostError(e.ToString());
             }
 
             return dalviRiaMedia;

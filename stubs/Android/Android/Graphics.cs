@@ -102,12 +102,19 @@ namespace Android.Graphics
 
         public int Height { get; }
 
+        bool _recycled;
+
         // Writes the image's bytes as they are; format and quality change nothing here.
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
+            if (_recycled)
+                throw new Java.Lang.IllegalStateException("Can't compress a recycled bitmap");
             stream.Write(Bytes, 0, Bytes.Length);
             return true;
         }
+
+        // A device frees the pixels here; a recycled bitmap can't be used again.
+        public void Recycle() => _recycled = true;
 
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
         {
