@@ -1,95 +1,103 @@
 using WelriVia.LanguageResources;
+using WelriVia.Views.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace WelriVia.Views
 {
-	public partial class WellbeingPage : ContentPage
-	{
-		private sealed class WellbeingEntryTemplate
-		{
-			internal object[] parentValues;
-			internal WellbeingPage root;
-			public WellbeingEntryTemplate()
-			{
-			}
-			internal object LoadDataTemplate()
-			{
-				var entryLayout = new StackLayout
-				{
-					Margin = new Thickness(0.0, 0.0, 0.0, 30.0)
-				};
+    public partial class WellbeingPage : ContentPage
+    {
+        public WellbeingPage()
+        {
+            InitializeComponent();
+            BindableLayout.SetItemTemplate(ToiletingList, new DataTemplate(new WellbeingEntryTemplate { parentValues = new object[] { this }, root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(SleepingList, new DataTemplate(LoadDataTemplate));
+            BindableLayout.SetItemTemplate(BottleFeedsList, CreateWellbeingItemTemplate());
+            BindableLayout.SetItemTemplate(AccidentsList, new DataTemplate(() => LoadDataTemplate(null, this)));
+            BindableLayout.SetItemTemplate(MedicationsList, new DataTemplate(new ao().LoadDataTemplate));
+            BindingContext = new WellbeingViewModel();
+        }
 
-				var headerLayout = new StackLayout
-				{
-					Orientation = StackOrientation.Horizontal
-				};
-				Grid.SetRow(headerLayout, 1);
-				Grid.SetColumn(headerLayout, 0);
+        private DataTemplate CreateWellbeingItemTemplate()
+        {
+            return new DataTemplate(CreateWellbeingItemView);
+        }
 
-				var timeLabel = new Label
-				{
-					Style = FindThemedLabelStyle(),
-					Margin = new Thickness(0.0, 0.0, 30.0, 0.0)
-				};
-				var timeCaption = new Span
-				{
-					Text = AppResources.Time,
-					FontAttributes = FontAttributes.Bold
-				};
-				var timeValue = new Span();
-				timeValue.SetBinding(Span.TextProperty, "Time");
-				// Spans render back to back with no separator, so spacing must come from the
-				// caption text.
-				timeLabel.FormattedText = new FormattedString
-				{
-					Spans = { timeCaption, timeValue }
-				};
-				headerLayout.Children.Add(timeLabel);
+        private object CreateWellbeingItemView()
+        {
+            var container = new StackLayout
+            {
+                Margin = new Thickness(0, 0, 0, 30)
+            };
 
-				var statusLabel = new Label
-				{
-					Style = FindThemedLabelStyle()
-				};
-				statusLabel.SetBinding(Label.TextProperty, "Status");
-				// A local value overrides any FontAttributes set by the themed style.
-				statusLabel.FontAttributes = FontAttributes.Bold;
-				headerLayout.Children.Add(statusLabel);
-				entryLayout.Children.Add(headerLayout);
+            var detailsRow = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal
+            };
+            // Grid.Row and Grid.Column are attached properties, so they only affect layout if this
+            // row ends up inside a Grid; in the StackLayout built here they are ignored.
+            Grid.SetRow(detailsRow, 1);
+            Grid.SetColumn(detailsRow, 0);
 
-				var commentLabel = new Label
-				{
-					Style = FindThemedLabelStyle()
-				};
-				commentLabel.SetBinding(Label.TextProperty, "Comment");
-				// Caps the comment at the screen width so long text wraps.
-				commentLabel.SetBinding(VisualElement.WidthRequestProperty, "ScreenMaxWidth");
-				entryLayout.Children.Add(commentLabel);
-				return entryLayout;
-			}
+            var timeLabel = new Label
+            {
+                Style = FindStyle("LabelThemed"),
+                Margin = new Thickness(0, 0, 30, 0)
+            };
+            var timeText = new FormattedString();
+            // Caption and value share one label, so the time is not separated from the caption by
+            // anything the resource text itself does not supply.
+            timeText.Spans.Add(new Span { Text = AppResources.Time, FontAttributes = FontAttributes.Bold });
+            var timeValue = new Span();
+            timeValue.SetBinding(Span.TextProperty, new Binding("Time"));
+            timeText.Spans.Add(timeValue);
+            timeLabel.FormattedText = timeText;
+            detailsRow.Children.Add(timeLabel);
 
-			private Style FindThemedLabelStyle()
-			{
-				// Nearest first: the first element in parentValues whose own Resources holds
-				// "LabelThemed" wins.
-				foreach (object parent in parentValues)
-				{
-					if (parent is VisualElement element && element.Resources.TryGetValue("LabelThemed", out object style))
-					{
-						return (Style)style;
-					}
-				}
-				// The application indexer throws KeyNotFoundException if "LabelThemed" is missing
-				// here too.
-				return (Style)Application.Current.Resources["LabelThemed"];
-			}
-		}
-		private sealed partial class WellbeingGroupTemplate
-		{
-			internal object[] parentValues;
-			internal WellbeingPage root;
-			public WellbeingGroupTemplate()
-			{
-			}
-		}
-	}
+            var amountLabel = new Label
+            {
+                Style = FindStyle("LabelThemed"),
+                Margin = new Thickness(0, 0, 30, 0)
+            };
+            var amountText = new FormattedString();
+            amountText.Spans.Add(new Span { Text = AppResources.Amount, FontAttributes = FontAttributes.Bold });
+            var amountValue = new Span();
+            amountValue.SetBinding(Span.TextProperty, new Binding("Amount"));
+            amountText.Spans.Add(amountValue);
+            amountLabel.FormattedText = amountText;
+            detailsRow.Children.Add(amountLabel);
+
+            container.Children.Add(detailsRow);
+
+            var commentLabel = new Label
+            {
+                Style = FindStyle("LabelThemed")
+            };
+            commentLabel.SetBinding(Label.TextProperty, new Binding("Comment"));
+            // The comment's width comes from a ScreenMaxWidth value on each bound item, not from
+            // the page, so every item must carry it or the label falls back to its natural width.
+            commentLabel.SetBinding(VisualElement.WidthRequestProperty, new Binding("ScreenMaxWidth"));
+            container.Children.Add(commentLabel);
+
+            return container;
+        }
+
+        private Style FindStyle(string key)
+        {
+            object value;
+            // Page resources take precedence over application resources; a key found on neither
+            // level returns null and the label keeps its default style.
+            if (Resources != null && Resources.TryGetValue(key, out value))
+            {
+                // A value stored under the key that is not a Style also yields null rather than an
+                // exception.
+                return value as Style;
+            }
+            if (Application.Current?.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
+            {
+                return value as Style;
+            }
+            return null;
+        }
+    }
 }
