@@ -26,17 +26,17 @@ namespace WelriVia.CustomViews
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(
 
             propertyName: "Source",
-            returnType: typeof(GalveTor.VideoSource),
+            returnType: typeof(VideoSource),
             declaringType: typeof(VideoPlayer),
-            defaultValue: default(GalveTor.VideoSource));
+            defaultValue: default(VideoSource));
 
         /// <summary>
         /// Lets XAML set Source from a string through the converter.
         /// </summary>
-        [TypeConverter(typeof(GalveTor.VideoSourceConverter))]
-        public GalveTor.VideoSource Source
+        [TypeConverter(typeof(VideoSourceConverter))]
+        public VideoSource Source
         {
-            get { return (GalveTor.VideoSource)GetValue(SourceProperty); }
+            get { return (VideoSource)GetValue(SourceProperty); }
             set { SetValue(SourceProperty, value); }
         }
 

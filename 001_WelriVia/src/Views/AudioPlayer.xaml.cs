@@ -1,5 +1,4 @@
 using WelriVia.CustomViews;
-using WelriVia.GalveTor;
 using System;
 using System.IO;
 using Xamarin.Forms;

@@ -32,7 +32,7 @@ namespace WelriVia.Views {
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            LeeVideo.Source=new GalveTor.FileVideoSource { File=path};
+            LeeVideo.Source=new CustomViews.FileVideoSource { File=path};
         }
 
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]

@@ -1,4 +1,4 @@
-namespace WelriVia.GalveTor
+namespace WelriVia.CustomViews
 {
 	public class FileVideoSource : VideoSource
 	{

@@ -2,7 +2,7 @@ using System;
 
 using Xamarin.Forms;
 
-namespace WelriVia.GalveTor
+namespace WelriVia.CustomViews
 {
 	public class VideoSourceConverter : TypeConverter
 	{

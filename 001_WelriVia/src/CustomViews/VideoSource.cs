@@ -1,7 +1,7 @@
 
 using Xamarin.Forms;
 
-namespace WelriVia.GalveTor
+namespace WelriVia.CustomViews
 {
 	/// <summary>
 	/// The converter lets XAML set a video source from a plain file path string.
