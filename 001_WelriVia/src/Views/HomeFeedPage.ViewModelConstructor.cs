@@ -11,9 +11,9 @@ namespace WelriVia.Views
     {
         private HomeFeedViewModel viewModel;
         private DisplayObservation feed;
-        public HomeFeedPage(HomeFeedViewModel passedObs, DisplayObservation itemModel)
+        public HomeFeedPage(HomeFeedViewModel passedViewModel, DisplayObservation itemModel)
         {
-            viewModel = passedObs;
+            viewModel = passedViewModel;
             feed = itemModel;
 
             InitializeComponent();

@@ -62,7 +62,7 @@ namespace WelriVia.Views
         /// Advances one step only when the view model accepts the current step's fields; on failure
         /// an alert shows and the position stays put.
         /// </summary>
-        void FirstButton_Clicked(object sender, EventArgs e)
+        void NextButton_Clicked(object sender, EventArgs e)
         {
             //Code Page
             if (registrationPosition == RegistrationPosition.Code)
@@ -142,7 +142,7 @@ namespace WelriVia.Views
         /// <summary>
         /// Reverses the last forward slide; on the code step there is nowhere to go back to.
         /// </summary>
-        void SecondButton_Clicked(object sender, EventArgs e)
+        void BackButton_Clicked(object sender, EventArgs e)
         {
             if (registrationPosition == RegistrationPosition.Code)
             {

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 
 namespace WelriVia.Views {
     public partial class WellbeingPage : ContentPage {
-        private sealed partial class ao {
+        private sealed partial class MedicationTemplate {
             internal object LoadDataTemplate() {
                 var container = new StackLayout();
                 container.Children.Add(CreateRow(AppResources.MedicationLabel, "Medication", true));

@@ -14,7 +14,7 @@ namespace WelriVia.Views
             BindableLayout.SetItemTemplate(SleepingList, new DataTemplate(LoadDataTemplate));
             BindableLayout.SetItemTemplate(BottleFeedsList, CreateWellbeingItemTemplate());
             BindableLayout.SetItemTemplate(AccidentsList, new DataTemplate(() => LoadDataTemplate(null, this)));
-            BindableLayout.SetItemTemplate(MedicationsList, new DataTemplate(new ao().LoadDataTemplate));
+            BindableLayout.SetItemTemplate(MedicationsList, new DataTemplate(new MedicationTemplate().LoadDataTemplate));
             BindingContext = new WellbeingViewModel();
         }
 
