@@ -113,11 +113,11 @@ namespace WelriVia.Helpers
                             {
                                 obDisplayDetail += ob.ObDetail + "\n";
 
-                                List<ObservationMedia> obs_patials = App.ObservationDatabase.GetAllObservationMediaByObservationDetailID(ob.ObDetailID);
+                                List<ObservationMedia> detailMedia = App.ObservationDatabase.GetAllObservationMediaByObservationDetailID(ob.ObDetailID);
 
-                                if (obs_patials != null)
+                                if (detailMedia != null)
                                 {
-                                    foreach (ObservationMedia med in obs_patials)
+                                    foreach (ObservationMedia med in detailMedia)
                                     {
                                         // Media type 2 gets a fixed audio icon in place of a
                                         // thumbnail.
@@ -231,7 +231,7 @@ namespace WelriVia.Helpers
                                 AssessmentImage = assessments.Count > 0 ? "amark.png" : "assessments_grey.png",
                                 AssessmentTextColour = (assessments.Count > 0 ? "#3882cc" : "#878686"),
                                 AssessmentAdded = (assessments.Count > 0),
-                                HideAssessments = assessmentsBool,
+                                AssessmentsAdded = assessmentsBool,
                                 NIncrement = nIncrement,
                                 TypeID = obs.TypeID,
                                 ShowComments = ConfigKey.ParentPortalHideVoiceComments,
@@ -241,24 +241,23 @@ namespace WelriVia.Helpers
 
                             // Fill up to three thumbnail slots in media order; any further items
                             // only count toward the "+ n" overflow label.
-                            DisplayObservation dob = displayOb;
                             int i = 0;
 
                             while (medias.Count > i && i < 3)
                             {
-                                if (dob.Image1Source == null)
+                                if (displayOb.Image1Source == null)
                                 {
-                                    dob.Image1Source = medias[i].MediaThumbSource;
+                                    displayOb.Image1Source = medias[i].MediaThumbSource;
                                     i++;
                                 }
-                                else if (dob.Image2Source == null)
+                                else if (displayOb.Image2Source == null)
                                 {
-                                    dob.Image2Source = medias[i].MediaThumbSource;
+                                    displayOb.Image2Source = medias[i].MediaThumbSource;
                                     i++;
                                 }
-                                else if (dob.Image3Source == null)
+                                else if (displayOb.Image3Source == null)
                                 {
-                                    dob.Image3Source = medias[i].MediaThumbSource;
+                                    displayOb.Image3Source = medias[i].MediaThumbSource;
                                     i++;
                                 }
                                 else
@@ -267,7 +266,7 @@ namespace WelriVia.Helpers
                                 }
                             }
 
-                            displays.Add(dob);
+                            displays.Add(displayOb);
                             // Only marked collected once the card builds; a failed build lets a
                             // later ID for the same observation retry it.
                             obIdsCollected.Add(obs.ObID);
@@ -309,11 +308,11 @@ namespace WelriVia.Helpers
                     }
 
                     // Runs even when obIdsToSend is empty, so every child gets a request.
-                    string response1 = await databaseService.GetUpdatedObservations(obIdsToSend, branchKey, c.PupilID);
+                    string response = await databaseService.GetUpdatedObservations(obIdsToSend, branchKey, c.PupilID);
 
-                    if (databaseService.IsErrorInResponse(response1))
+                    if (databaseService.IsErrorInResponse(response))
                     {
-                        ErrorHelper.PostError("Error getting updated observations: " + response1.ToString());
+                        ErrorHelper.PostError("Error getting updated observations: " + response.ToString());
                         return false;
                     }
                 }

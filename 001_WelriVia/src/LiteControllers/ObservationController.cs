@@ -88,17 +88,14 @@ namespace WelriVia.LiteControllers
                 // that no further pages exist.
                 if (database.Table<ObservationID>().Where(o => o.BranchKey == branchKey).Count() <= n * setNumber)
                 {
-                    ObservationID obs = new ObservationID() { BranchKey = "None" };
-                    var obList = new List<ObservationID>()
+                    return new List<ObservationID>()
                     {
-                        obs
+                        new ObservationID() { BranchKey = "None" }
                     };
-                    return obList;
                 }
                 // ToList runs the filter and sort in SQLite; Skip and Take then page through that
                 // list in memory.
-                var nList = database.Table<ObservationID>().Where(o => o.BranchKey == branchKey).OrderByDescending(o => o.EYFSPupilObservation_ObservationID).ToList().Skip(setNumber * n).Take(n).ToList();
-                return nList;
+                return database.Table<ObservationID>().Where(o => o.BranchKey == branchKey).OrderByDescending(o => o.EYFSPupilObservation_ObservationID).ToList().Skip(setNumber * n).Take(n).ToList();
             }
         }
 
@@ -301,13 +298,13 @@ namespace WelriVia.LiteControllers
                 {
                     return new ObservableCollection<ObservationComment>();
                 }
-                var ob = query.OrderByDescending(oc => oc.CommID).ToList();
-                ObservableCollection<ObservationComment> obs = new ObservableCollection<ObservationComment>();
-                foreach (var o in ob)
+                var ordered = query.OrderByDescending(oc => oc.CommID).ToList();
+                ObservableCollection<ObservationComment> comments = new ObservableCollection<ObservationComment>();
+                foreach (var o in ordered)
                 {
-                    obs.Add(o);
+                    comments.Add(o);
                 }
-                return obs;
+                return comments;
             }
         }
 
@@ -565,8 +562,8 @@ namespace WelriVia.LiteControllers
                 {
                     return "No name found";
                 }
-                var query = database.Table<Child>().Where(c => c.PupilID == id).First();
-                return query.PupilFirstName + " " + query.PupilLastName;
+                var child = database.Table<Child>().Where(c => c.PupilID == id).First();
+                return child.PupilFirstName + " " + child.PupilLastName;
             }
         }
 

@@ -158,11 +158,10 @@ namespace WelriVia.Media
                     try
                     {
                         var stream = await file.OpenReadAsync();
-                        // Despite its name this holds the extension, in lower case, so ".MOV" is a
-                        // video too.
-                        var isVideo = System.IO.Path.GetExtension(file.FileName).ToLowerInvariant();
+                        // The extension in lower case, so ".MOV" is a video too.
+                        var extension = System.IO.Path.GetExtension(file.FileName).ToLowerInvariant();
                         string path = "";
-                        if (isVideo == ".mp4" || isVideo == ".mov" || isVideo == ".m4v")
+                        if (extension == ".mp4" || extension == ".mov" || extension == ".m4v")
                         {
                             path = DependencyService.Get<ISaveMedia>().SavePickedVideo(stream, file.FileName);
                         }
@@ -240,9 +239,9 @@ namespace WelriVia.Media
 
             // Paths are returned as the plugin produced them and are not copied into app storage,
             // unlike PickPhotos.
-            foreach (var medias in files)
+            foreach (var file in files)
             {
-                imageSources.Add(medias.Path);
+                imageSources.Add(file.Path);
             }
             Preferences.Set("Lock", true);
 

@@ -148,7 +148,7 @@ namespace WelriVia.Models
             }
         }
         public bool DisplayOverflow { get; set;  }    //if liked by parent and observed by staff member, display overflow button
-        public bool HideAssessments { get; set; }    //dont display 'see all assessments'
+        public bool AssessmentsAdded { get; set; }    //hides the outcomes area if false
         public bool ShowComments { get; set; } //used to direct the go to comments button to either go to comments on the detail page or show comments all on the same page
         public string DisplayString { get; set; } //used for messages such as 'You have 3 new assessments'
 

@@ -257,12 +257,12 @@ namespace WelriVia.Web
 
             // The request is built explicitly so it can be sent with ResponseHeadersRead; the body
             // is read only on success, and the response is disposed on every return.
-            var request1 = new HttpRequestMessage(HttpMethod.Post, getUri);
-            request1.Content = jsonContent;
+            var requestMessage = new HttpRequestMessage(HttpMethod.Post, getUri);
+            requestMessage.Content = jsonContent;
 
             try
             {
-                using HttpResponseMessage response = await client.SendAsync(request1, HttpCompletionOption.ResponseHeadersRead);
+                using HttpResponseMessage response = await client.SendAsync(requestMessage, HttpCompletionOption.ResponseHeadersRead);
 
                 if (response.IsSuccessStatusCode)
                 {
