@@ -364,11 +364,6 @@ namespace WelriVia.ViewModels
             }
         }
         public int setNumber;
-        /// <summary>
-        /// FillDisplayList asks for n rows and takes fewer than PageSize as the last page. The two
-        /// must stay equal, or the end of the feed is detected early or never.
-        /// </summary>
-        static int n = 10;
         private const int PageSize = 10; // Number of items to get per 'page'
         private int counter; // Count display items per page to know when to add new page
         private bool fillingList;
@@ -655,7 +650,7 @@ namespace WelriVia.ViewModels
                 {
                     IsLoading = _isLock = true;
 
-                    List<DisplayObservation> newlyLoadedObs = await obHelper.GetDisplayObservations(setNumber, n, branches[selectedBranchIndex].BranchKey);
+                    List<DisplayObservation> newlyLoadedObs = await obHelper.GetDisplayObservations(setNumber, PageSize, branches[selectedBranchIndex].BranchKey);
 
                     // A short page marks the end. A full last page leads to one more fetch that
                     // returns nothing.
