@@ -68,10 +68,10 @@ namespace WelriVia
         {
             if (SleepTime != null)
             {
-                var sleepTime = DateTime.Now.Subtract((DateTime)SleepTime);
+                var timeAsleep = DateTime.Now.Subtract((DateTime)SleepTime);
                 // 300 seconds is five minutes; only a longer absence asks for the PIN, and only
                 // once a user is signed in.
-                if (sleepTime > TimeSpan.FromSeconds(300) && ObservationDatabase.GetFirstTableItem<UserShortDetails>() != null)
+                if (timeAsleep > TimeSpan.FromSeconds(300) && ObservationDatabase.GetFirstTableItem<UserShortDetails>() != null)
                 {
                     // Replacing MainPage discards the whole navigation stack, not just the top
                     // page.

@@ -54,7 +54,6 @@ namespace WelriVia.Services
                 return accessTokenResponse[1];
             }
 
-            var accessToken = accessTokenResponse[0];
             Preferences.Set("token", accessTokenResponse[0]);
             Preferences.Set("type", accessTokenResponse[1]);
             Preferences.Set("tokenExpiry", accessTokenResponse[2]);
@@ -155,10 +154,10 @@ namespace WelriVia.Services
                 App.ObservationDatabase.SaveTableItem(newObservation);
 
                 //delete existing obs  details if it exists
-                var existingObs = App.ObservationDatabase.GetAllObservationDetailByObservationID(existing.EYFSPupilObservation_ObservationID);
-                if (existingObs != null)
+                var existingDetails = App.ObservationDatabase.GetAllObservationDetailByObservationID(existing.EYFSPupilObservation_ObservationID);
+                if (existingDetails != null)
                 {
-                    foreach (var detail in existingObs)
+                    foreach (var detail in existingDetails)
                     {
                         App.ObservationDatabase.DeleteTableItem<ObservationDetails>(detail.LocalID);
                     }
@@ -581,7 +580,7 @@ namespace WelriVia.Services
                             }
                             else
                             {
-                                var newThumbnailLocation = await GetAllThumbnailsForObservation(branchKey,media_.MediaThumbPath);
+                                var newThumbnailLocation = await GetThumbnailForMedia(branchKey,media_.MediaThumbPath);
                                
                                 if (newThumbnailLocation == "Error")
                                 {
@@ -680,7 +679,7 @@ namespace WelriVia.Services
         }
 
 
-        public async Task<string> GetAllThumbnailsForObservation(string branchKey, string mediaThumbPath)
+        public async Task<string> GetThumbnailForMedia(string branchKey, string mediaThumbPath)
         {
 
             try
@@ -691,7 +690,6 @@ namespace WelriVia.Services
                     Directory.CreateDirectory(path);
                 }
 
-                var now = DateTime.Now;
                 var newPath = Path.Combine(path, mediaThumbPath);
                 if (!IsPathWithinDirectory(path, newPath))
                 {

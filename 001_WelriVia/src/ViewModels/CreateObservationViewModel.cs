@@ -382,7 +382,7 @@ namespace WelriVia.ViewModels
             videoSources = new List<string>();
             audioSources = new List<string>();
             videoThumbSources = new List<ImageSource>();
-            media = new CameraGalleryHelper();
+            mediaHelper = new CameraGalleryHelper();
             navigationService = new NavigationService();
             databaseService = new DatabaseService();
 
@@ -641,13 +641,13 @@ namespace WelriVia.ViewModels
                 // comparison is case-sensitive.
                 if (Path.GetExtension(obImage.Source) != ".mp3")
                 {
-                    string recordingBase64 = this.media.ConvertToBase64(obImage.Source);
+                    string recordingBase64 = mediaHelper.ConvertToBase64(obImage.Source);
                     string currentFormat = Path.GetExtension(obImage.Source);
                     DatabaseService ds = new DatabaseService();
                     string mp3Base64 =
                         await ds.ConvertFileToMp3(recordingBase64, currentFormat.Substring(1, currentFormat.Length - 1));
-                    byte[] bytesRecording = this.media.ConvertFromBase64(mp3Base64);
-                    obImage.Source = this.media.SaveMediaToFile(bytesRecording, "audio.mp3");
+                    byte[] bytesRecording = mediaHelper.ConvertFromBase64(mp3Base64);
+                    obImage.Source = mediaHelper.SaveMediaToFile(bytesRecording, "audio.mp3");
                     // Writing back into audioSources lets PackageObservation pick up the .mp3 file
                     // name.
                     audioSources[i] = obImage.Source;
@@ -771,7 +771,7 @@ namespace WelriVia.ViewModels
             }
         }
 
-        CameraGalleryHelper media;
+        CameraGalleryHelper mediaHelper;
         private async void PickMedia()
         {
             List<string> mediaResult;
@@ -781,7 +781,7 @@ namespace WelriVia.ViewModels
             try
             {
                 Preferences.Set("Lock", false);
-                mediaResult = await media.PickMedia();
+                mediaResult = await mediaHelper.PickMedia();
 
                 if (mediaResult == null)
                 {
@@ -934,7 +934,7 @@ namespace WelriVia.ViewModels
             DoingWorkVid = true;
             Compressmessage = "Adding media...";
        
-            var mediaResult = await media.PickPhoto();
+            var mediaResult = await mediaHelper.PickPhoto();
             foreach (var item in mediaResult)
             {
                 if (!ValidatePhotoItem(item))
@@ -968,7 +968,7 @@ namespace WelriVia.ViewModels
         {
             try
             {
-                List<string> image = await media.PickPhotos();
+                List<string> image = await mediaHelper.PickPhotos();
 
                 if (image == null || image.Count == 0)
                 {
@@ -999,7 +999,7 @@ namespace WelriVia.ViewModels
         {
             DoingWork = true;
 
-            string videoPath = await media.PickVideo();
+            string videoPath = await mediaHelper.PickVideo();
 
             // Returns with DoingWork still true when nothing was picked.
             if (videoPath == null || videoPath == "")
@@ -1046,7 +1046,7 @@ namespace WelriVia.ViewModels
         {
             try
             {
-                List<string> audio = await media.PickAudio();
+                List<string> audio = await mediaHelper.PickAudio();
 
                 if (audio == null || audio.Count == 0)
                 {
@@ -1300,21 +1300,19 @@ namespace WelriVia.ViewModels
                 int i = 1;
                 foreach (var item in imageSources)
                 {
-                    var imageName = (ImageSource)item;
-
                     if (i == 1)
                     {
-                        Image1Source = (ImageSource)imageSources[0];
+                        Image1Source = imageSources[0];
                         i++;
                     }
                     else if (i == 2)
                     {
-                        Image2Source = (ImageSource)imageSources[1];
+                        Image2Source = imageSources[1];
                         i++;
                     }
                     else if (i == 3)
                     {
-                        Image3Source = (ImageSource)imageSources[2];
+                        Image3Source = imageSources[2];
                         i++;
                     }
                 }
@@ -1343,23 +1341,21 @@ namespace WelriVia.ViewModels
 
                 foreach (var item in audioSources)
                 {
-                    var imageName = (ImageSource)item;
-
                     if (i == 1)
                     {
-                        Image1Source = (ImageSource)"audio.png";
+                        Image1Source = "audio.png";
                         SoundButton1 = true;
                         i++;
                     }
                     else if (i == 2)
                     {
-                        Image2Source = (ImageSource)"audio.png";
+                        Image2Source = "audio.png";
                         SoundButton2 = true;
                         i++;
                     }
                     else if (i == 3)
                     {
-                        Image3Source = (ImageSource)"audio.png";
+                        Image3Source = "audio.png";
                         SoundButton3 = true;
                         i++;
                     }

@@ -252,8 +252,8 @@ namespace WelriVia.ViewModels
             {
                 return new Command<MediaViewer>(async x =>
                 {
-                    NavigationService n = new NavigationService();
-                    bool answer = await n.DisplayAlert(AppResources.RemoveMediaTitle, AppResources.RemoveMediaMessage, AppResources.Yes, AppResources.No);
+                    NavigationService navigationService = new NavigationService();
+                    bool answer = await navigationService.DisplayAlert(AppResources.RemoveMediaTitle, AppResources.RemoveMediaMessage, AppResources.Yes, AppResources.No);
                     if(answer)
                     {
                         // This relies on Index matching the item's current position. The
