@@ -31,10 +31,6 @@ namespace WelriVia.Droid.CustomRenderers
             {
                 var element = e.NewElement as BorderEditor;
 
-                var gd = new Android.Graphics.Drawables.GradientDrawable();
-
-                EditText ET = Control;
-
                 // The eight values are x/y radius pairs for the four corners, 8 each.
                 float[] outerRadii = {8f,8f,8f,8f,8f,8f,8f,8f};
 
@@ -43,13 +39,13 @@ namespace WelriVia.Droid.CustomRenderers
                 drawable.Paint.SetStyle(Paint.Style.Stroke);
                 drawable.Paint.StrokeWidth = (float)element.BorderWidth;
 
-                ET.Background = drawable;
+                Control.Background = drawable;
 
-                ET.OverScrollMode = Android.Views.OverScrollMode.Always;
-                ET.ScrollBarStyle = Android.Views.ScrollbarStyles.InsideInset;
+                Control.OverScrollMode = Android.Views.OverScrollMode.Always;
+                Control.ScrollBarStyle = Android.Views.ScrollbarStyles.InsideInset;
                 // This listener stops enclosing scroll views from taking drags meant for the
                 // editor.
-                ET.SetOnTouchListener(new DroidTouchListener());
+                Control.SetOnTouchListener(new DroidTouchListener());
                 Control.VerticalScrollBarEnabled = true;
                 Control.MovementMethod = ScrollingMovementMethod.Instance;
                 Control.ScrollBarStyle = Android.Views.ScrollbarStyles.InsideInset;

@@ -30,10 +30,6 @@ namespace WelriVia.Droid.CustomRenderers
             {
                 var element = e.NewElement as BorderEntry;
 
-                var gd = new Android.Graphics.Drawables.GradientDrawable();
-
-                var ET = Control;
-
                 // The eight values are x/y radius pairs for the four corners, 8 each.
                 float[] outerRadii = {8f,8f,8f,8f,8f,8f,8f,8f};
 
@@ -41,7 +37,7 @@ namespace WelriVia.Droid.CustomRenderers
                 drawable.Paint.SetStyle(Android.Graphics.Paint.Style.Stroke);
                 drawable.Paint.StrokeWidth = (float)element.BorderWidth;
                 drawable.Paint.Color = element.BorderColor.ToAndroid();
-                ET.Background = drawable;
+                Control.Background = drawable;
             }
         }
     }

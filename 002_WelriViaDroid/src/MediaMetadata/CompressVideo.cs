@@ -36,9 +36,7 @@ namespace WelriVia.Droid.MediaMetadata
                 {
                     // 120000 ms is 120 s, the same limit IsVideoLengthLong tests. Trim deletes the
                     // original after muxing, so path then names the trimmed_ copy.
-                    var longPath = await Trim(0, 120000, inputPath);
-
-                    path = longPath;
+                    path = await Trim(0, 120000, inputPath);
 
                 }
                 else
@@ -59,7 +57,6 @@ namespace WelriVia.Droid.MediaMetadata
                 return "File error";
 
             }
-            Context context = Application.Context;
 
             var dalviRiaMedia = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "DALVIRIAMedia");
 

@@ -41,9 +41,7 @@ namespace WelriVia.Droid.MediaMetadata
                 MemoryStream stream = new MemoryStream();
                 bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 100, stream);
 
-                byte[] backgroundAsByteArray = stream.ToArray();
-
-                return backgroundAsByteArray;
+                return stream.ToArray();
             }
 
             return null;
@@ -61,9 +59,7 @@ namespace WelriVia.Droid.MediaMetadata
                 // Quality 35 keeps image thumbnails small.
                 bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 35, stream);
 
-                byte[] backgroundAsByteArray = stream.ToArray();
-
-                return backgroundAsByteArray;
+                return stream.ToArray();
 
             }
 
@@ -76,8 +72,7 @@ namespace WelriVia.Droid.MediaMetadata
         /// </summary>
         public Stream GetFileStream(string path)
         {
-            FileStream ff = new FileStream(path, FileMode.Open, FileAccess.Read);
-            return ff;
+            return new FileStream(path, FileMode.Open, FileAccess.Read);
         }
 
         /// <summary>
@@ -118,9 +113,7 @@ namespace WelriVia.Droid.MediaMetadata
 
                 bitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 80, stream);
 
-                byte[] backgroundAsByteArray = stream.ToArray();
-
-                return backgroundAsByteArray;
+                return stream.ToArray();
 
             }
 
@@ -140,8 +133,6 @@ namespace WelriVia.Droid.MediaMetadata
             var imagebytes = GetBytesFromStream(file);
 
             var dalviRiaMedia = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "DALVIRIAMedia");
-
-            List<string> files = new List<string>();
 
             if (!Directory.Exists(dalviRiaMedia))
             {
@@ -163,8 +154,8 @@ namespace WelriVia.Droid.MediaMetadata
                 // and then overwritten. If decoding fails, the bytes are null, the second write
                 // throws, and the uncompressed file stays.
                 File.WriteAllBytes(dalviRiaMedia, imagebytes);
-                byte[] backgroundAsByteArray = thumb.CompressPickedImage(dalviRiaMedia);
-                File.WriteAllBytes(dalviRiaMedia, backgroundAsByteArray);
+                byte[] compressedBytes = thumb.CompressPickedImage(dalviRiaMedia);
+                File.WriteAllBytes(dalviRiaMedia, compressedBytes);
             }
             catch (System.Exception e)
             {
@@ -176,11 +167,9 @@ namespace WelriVia.Droid.MediaMetadata
 
         public string SavePickedVideo(Stream file, string fileName)
         {
-            var imagebytes = GetBytesFromStream(file);
+            var mediaBytes = GetBytesFromStream(file);
 
             var dalviRiaMedia = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "DALVIRIAMedia");
-
-            List<string> files = new List<string>();
 
             if (!Directory.Exists(dalviRiaMedia))
             {
@@ -198,7 +187,7 @@ namespace WelriVia.Droid.MediaMetadata
 
             try
             {
-                File.WriteAllBytes(dalviRiaMedia, imagebytes);
+                File.WriteAllBytes(dalviRiaMedia, mediaBytes);
             }
             catch (System.Exception e)
             {
@@ -210,7 +199,7 @@ namespace WelriVia.Droid.MediaMetadata
 
         public string SavePickedAudio(Stream file, string fileName)
         {
-            var imagebytes = GetBytesFromStream(file);
+            var mediaBytes = GetBytesFromStream(file);
 
             var dalviRiaMedia = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "DALVIRIAMedia");
 
@@ -233,7 +222,7 @@ namespace WelriVia.Droid.MediaMetadata
 
             try
             {
-                File.WriteAllBytes(dalviRiaMedia, imagebytes);
+                File.WriteAllBytes(dalviRiaMedia, mediaBytes);
             }
             catch (System.Exception e)
             {

@@ -319,10 +319,6 @@ namespace Android.Graphics.Drawables
     {
     }
 
-    public class GradientDrawable : Drawable
-    {
-    }
-
     public class ShapeDrawable : Drawable
     {
         public ShapeDrawable(Shapes.Shape s)
