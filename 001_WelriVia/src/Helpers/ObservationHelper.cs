@@ -137,15 +137,15 @@ namespace WelriVia.Helpers
                         // Newest comment first, so oc[0] is the latest. OrderByDescending runs
                         // before the null check, so a null result would throw here.
                         List<ObservationComment> oc = App.ObservationDatabase.GetAllObservationCommentsByObservationID(obs.ObID).OrderByDescending(c => c.CommID).ToList();
-                        ObservationComment c2 = new ObservationComment();
+                        ObservationComment latestComment = new ObservationComment();
                         if (oc != null)
                         {
                             // Comments are only loaded when this flag is set; otherwise the list
-                            // stays empty and c2 keeps its default values.
+                            // stays empty and latestComment keeps its default values.
                             if (ConfigKey.ParentPortalHideVoiceComments && oc.Count > 0)
                             {
                                 // First come is most recent, which is latest comment
-                                c2 = oc[0];
+                                latestComment = oc[0];
 
                                 // Add all of them to the comments list
                                 foreach (ObservationComment c in oc)
@@ -235,8 +235,8 @@ namespace WelriVia.Helpers
                                 NIncrement = nIncrement,
                                 TypeID = obs.TypeID,
                                 ShowComments = ConfigKey.ParentPortalHideVoiceComments,
-                                LatestComment = c2.CommDateStr == "01/01/01" ? "" : c2.CommDateStr + " - \"" + c2.Comment + "\" --- " + c2.CommUserName,
-                                LatestUpdateDate = c2.CommDate.Ticks > obs.ObDate.Date.Ticks ? c2.CommDate.Ticks : obs.ObDate.Date.Ticks
+                                LatestComment = latestComment.CommDateStr == "01/01/01" ? "" : latestComment.CommDateStr + " - \"" + latestComment.Comment + "\" --- " + latestComment.CommUserName,
+                                LatestUpdateDate = latestComment.CommDate.Ticks > obs.ObDate.Date.Ticks ? latestComment.CommDate.Ticks : obs.ObDate.Date.Ticks
                             };
 
                             // Fill up to three thumbnail slots in media order; any further items
